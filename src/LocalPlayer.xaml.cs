@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -10,6 +12,7 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media.Animation;
 using System.Windows.Shell;
+using System.Windows.Threading;
 using libmpv.Extensions;
 using libmpv.Host;
 using libmpv.Models;
@@ -37,6 +40,76 @@ namespace belreren.Pages.VideoPlayer
 
 
     {
+        internal readonly MpvPlayer _player;
+        private readonly DispatcherTimer _clockTtimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
+        private readonly Storyboard _sbOpacityDown, _sbOpacityUpRightArrow;
+        private readonly Duration _thicknessDuration = TimeSpan.FromMilliseconds(300);
+        private readonly string _playerPlaylistOffString = "Playlist off", _playerPlaylistOnString = "Playlist on",
+            _playbackFinishedString = "Playback finished", _repeatOneString = "Repeat one",
+            _repeatAllString = "Repeat all", _playerPlayingString = "Playing ";
+        private bool _resizeInProcess;
+        private string _notificationMessage;
+        private EpgItem _epgItemTemp, _epgNotification;
+        private Channel _currentEntry;
+        private Visibility _mediaLoadedVisibility = Visibility.Collapsed;
+
+        public LocalPlayer(IEnumerable<Channel> entries)
+        {
+            InitializeComponent();
+            DataContext = this;
+            Entries = entries.ToList();
+            RightPanel.Width = MainWindow.ConfigMng.Instance.PlaylistWidth;
+            _sbOpacityDown = GetStoryboardResource<Storyboard>("OpacityDown");
+            _sbOpacityUpRightArrow = GetStoryboardResource<Storyboard>("OpacityUp");
+            _clockTtimer.Tick += delegate
+            {
+                var now = DateTime.Now;
+                DigClock.Hours = now.Hour;
+                DigClock.Minutes = now.Minute;
+                DigClock.Seconds = now.Second;
+            };
+            _player = new MpvPlayer(Media);
+            _player.MediaLoaded += OnMediaLoaded;
+            _player.MediaLoaded += FillTrackMenus;
+            _player.PlaybackFinished += OnPlaybackFinished;
+            _player.RepeatOne += OnRepeatOne;
+            _player.RepeatAll += OnRepeatAll;
+            _player.RecordingEnded += OnRecordingEnded;
+            if (Entries.Count > 0) PlayAsync(Entries[0]);
+        }
+
+        public List<Channel> Entries { get; }
+
+        public string NotificationMessage
+        {
+            get => _notificationMessage;
+            set { _notificationMessage = value; OnNotificationMessageChanged(); }
+        }
+
+        public Channel CurrentEntry
+        {
+            get => _currentEntry;
+            set { _currentEntry = value; RaisePropertyChanged(nameof(CurrentEntry)); }
+        }
+
+        /// <summary>True while the playlist shows.</summary>
+        public bool TogglePlaylist { get; set; } = true;
+
+        /// <summary>The user-info panel is not part of this page, so it is never open.</summary>
+        public bool IsUserInfoOpen { get; }
+
+        public Visibility MediaLoadedVisibility
+        {
+            get => _mediaLoadedVisibility;
+            set { _mediaLoadedVisibility = value; RaisePropertyChanged(nameof(MediaLoadedVisibility)); }
+        }
+
+        public EpgItem EpgNotification
+        {
+            get => _epgNotification;
+            set { _epgNotification = value; RaisePropertyChanged(nameof(EpgNotification)); }
+        }
+
         public event PropertyChangedEventHandler PropertyChanged;
 
 
@@ -87,11 +160,69 @@ namespace belreren.Pages.VideoPlayer
     
         }
 
+        private T GetStoryboardResource<T>(string key) => (T)Resources[key];
 
+        private Task PlayAsync(Channel entry)
+        {
+            CurrentEntry = entry;
+            FullChannelName.Text = entry.Name;
+            return _player.LoadAsync(entry.Url);
+        }
 
+        private void MoveCurrent(bool forward)
+        {
+            var index = Entries.IndexOf(CurrentEntry) + (forward ? 1 : -1);
+            PlayAsync(Entries[(index + Entries.Count) % Entries.Count]);
+        }
 
+        private void ResetPlayer()
+        {
+            _player.Stop();
+            TrackInfoClear();
+            MenuRecording.IsEnabled = false;
+            ItemSubDownload.IsEnabled = false;
+            MediaLoadedVisibility = Visibility.Collapsed;
+            EpgNotification = _epgItemTemp = null;
+        }
 
-     
+        private void TrackInfoClear()
+        {
+            foreach (var menu in new[] { VideoTrackMenu, AudioTrackMenu, SubTrackMenu })
+            {
+                menu.Items.Clear();
+                menu.IsEnabled = false;
+            }
+        }
+
+        private void RecordingStart_Click(object sender, RoutedEventArgs e)
+        {
+            _player.IsRecording = true;
+            RecStart.IsChecked = true;
+            RecordingPulse.Visibility = RecRemaining.Visibility = Visibility.Visible;
+        }
+
+        private void RecordingStop_Click(object sender, RoutedEventArgs e)
+        {
+            _player.IsRecording = false;
+            RecStart.IsChecked = false;
+            RecordingPulse.Visibility = RecRemaining.Visibility = Visibility.Collapsed;
+        }
+
+        private void RepeatButton_Click(object sender, RoutedEventArgs e)
+        {
+            _player.Repeat = (RepeatMode)(((int)_player.Repeat + 1) % 3);
+            RepeatButton.Content = _player.Repeat;
+        }
+
+        private void ShowPlaylist_Click(object sender, RoutedEventArgs e)
+        {
+            BorderShowList.Visibility = Visibility.Collapsed;
+            RightPanel.Visibility = Visibility.Visible;
+            RightPanel.BeginAnimation(MarginProperty, new ThicknessAnimation(new Thickness(0), _thicknessDuration));
+            _sbOpacityUpRightArrow.Clone().Begin(RightPanel);
+            TogglePlaylist = true;
+            NotificationMessage = _playerPlaylistOnString;
+        }
 
 
         private void HidePlaylist_Click(object sender, RoutedEventArgs e)
@@ -203,11 +334,11 @@ namespace belreren.Pages.VideoPlayer
 
         #region Return
 
-
-
-
-
-
+        /// <summary>Releases the player; the finalizer calls it, so it runs on any thread.</summary>
+        private void Return()
+        {
+            _player?.Dispose();
+        }
 
         ~LocalPlayer()
 

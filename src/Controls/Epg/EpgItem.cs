@@ -1,0 +1,7 @@
+namespace belreren.Controls.Epg
+{
+    public class EpgItem
+    {
+        public string Title { get; set; }
+    }
+}

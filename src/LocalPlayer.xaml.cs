@@ -41,7 +41,7 @@ namespace belreren.Pages.VideoPlayer
 
     {
         internal readonly MpvPlayer _player;
-        private readonly DispatcherTimer _clockTtimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
+        private readonly DispatcherTimer _clockTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
         private readonly Storyboard _sbOpacityDown, _sbOpacityUpRightArrow;
         private readonly Duration _thicknessDuration = TimeSpan.FromMilliseconds(300);
         private readonly string _playerPlaylistOffString = "Playlist off", _playerPlaylistOnString = "Playlist on",
@@ -61,7 +61,7 @@ namespace belreren.Pages.VideoPlayer
             RightPanel.Width = MainWindow.ConfigMng.Instance.PlaylistWidth;
             _sbOpacityDown = GetStoryboardResource<Storyboard>("OpacityDown");
             _sbOpacityUpRightArrow = GetStoryboardResource<Storyboard>("OpacityUp");
-            _clockTtimer.Tick += delegate
+            _clockTimer.Tick += delegate
             {
                 var now = DateTime.Now;
                 DigClock.Hours = now.Hour;
@@ -140,12 +140,12 @@ namespace belreren.Pages.VideoPlayer
                 DigClock.Hours = dateTime.Hour;
                 DigClock.Minutes = dateTime.Minute;
                 DigClock.Seconds = dateTime.Second;
-                _clockTtimer.Start();
+                _clockTimer.Start();
                 GetStoryboardResource<Storyboard>("ShowDigitalClock").Clone().Begin(DigClock);
             }
             else
             {
-                _clockTtimer.Stop();
+                _clockTimer.Stop();
             GetStoryboardResource<Storyboard>("HideDigitalClock").Clone().Begin(DigClock);
                 RecordingPulse.Margin = new Thickness(0, 55, 30, 0);
                 RecRemaining.Margin = new Thickness(0, 120, 30, 0);

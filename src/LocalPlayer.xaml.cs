@@ -377,9 +377,9 @@ namespace belreren.Pages.VideoPlayer
                 {
                     // The cursor position relative to the main window becomes the new window size,
                     // plus 5 so the grip stays under the pointer.
-                    var dpi = e.GetPosition(MainWindow.Instance);
-                    var width = dpi.X;
-                    var height = dpi.Y;
+                    var position = e.GetPosition(MainWindow.Instance);
+                    var width = position.X;
+                    var height = position.Y;
 
                     // Capture is taken again on every move so that fast drags outside the grip
                     // keep sending events.

@@ -242,12 +242,10 @@ namespace belreren.Pages.VideoPlayer
                         // otherwise it stays hidden.
                         if (BottomBar.Opacity>0)
                         {
-                            var sbrightArr = _sbOpacityUpRightArrow.Clone();
                             BorderShowList.Visibility = Visibility.Visible;
-                            sbrightArr.Begin(BorderShowList);
+                            _sbOpacityUpRightArrow.Clone().Begin(BorderShowList);
 
-                            var thicknessDown11 = new ThicknessAnimation(new Thickness(0, 0, 0 , 0), _thicknessDuration );
-                            BorderShowList.BeginAnimation(MarginProperty, thicknessDown11);
+                            BorderShowList.BeginAnimation(MarginProperty, new ThicknessAnimation(new Thickness(0), _thicknessDuration));
                         }
                     };
 
@@ -256,8 +254,7 @@ namespace belreren.Pages.VideoPlayer
                     var width = MainWindow.ConfigMng.Instance.PlaylistWidth;
                     // The right margin equals minus the playlist width, so for a width of 300 the
                     // margin is -300 and the panel slides fully past the right edge.
-                    var thicknessDown = new ThicknessAnimation(new Thickness(0, 0, width-(width*2) , 0), _thicknessDuration);
-                    RightPanel.BeginAnimation(MarginProperty, thicknessDown);
+                    RightPanel.BeginAnimation(MarginProperty, new ThicknessAnimation(new Thickness(0, 0, -width, 0), _thicknessDuration));
                 
 
 

@@ -128,7 +128,7 @@ namespace belreren.Pages.VideoPlayer
                 if (RecStart.IsChecked)
                 {
                     // The clock takes the top-right area, so the recording indicators move 40
-                    // pixels lower while it is shown and return at 77.
+                    // pixels lower while it is shown and return to 55 and 120 when it is hidden.
                     RecordingPulse.Margin = new Thickness(0, 95, 30, 0);
                     RecRemaining.Margin = new Thickness(0, 160, 30, 0);
                 }
